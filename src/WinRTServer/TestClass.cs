@@ -39,7 +39,7 @@ namespace WinRTServer
         }
 
         public TestClass() :
-            this(global::ABI.WinRT.Interop.IActivationFactoryMethods.ActivateInstanceUnsafe(_objRef_global__WinRTServer_TestClass))
+            this(global::ABI.WinRT.Interop.IActivationFactoryMethods.ActivateInstanceUnsafe(_objRef_global__WinRTServer_TestClass, global::ABI.WinRTServer.ITestClassClassMethods.IID))
         {
             global::WinRT.ComWrappersSupport.RegisterObjectForInterface(this, ThisPtr);
             global::WinRT.ComWrappersHelper.Init(_inner, false);

@@ -20,6 +20,15 @@ namespace ABI.WinRTServer
     {
         public static readonly nint AbiToProjectionVftablePtr;
         /// <summary>
+        /// IUnknown's three slots, then Invoke at slot 3.
+        /// </summary>
+        static BinaryDelegate()
+        {
+            AbiToProjectionVftablePtr = global::WinRT.ComWrappersSupport.AllocateVtableMemory(typeof(BinaryDelegate), sizeof(nint) * 4);
+            *(global::WinRT.Interop.IUnknownVftbl*)AbiToProjectionVftablePtr = global::WinRT.Interop.IUnknownVftbl.AbiToProjectionVftbl;
+            ((delegate* unmanaged[Stdcall]<nint, int, int, int*, int>*)AbiToProjectionVftablePtr)[3] = &Do_Abi_Invoke;
+        }
+        /// <summary>
         /// A null delegate yields a null reference, so callers must handle null before passing the
         /// result to GetAbi.
         /// </summary>
@@ -87,6 +96,25 @@ namespace ABI.WinRTServer
             }
             // Zero is the success HRESULT.
             return 0;
+        }
+
+        private sealed partial class NativeDelegateWrapper
+        {
+            private readonly global::WinRT.ObjectReference<global::WinRT.Interop.IUnknownVftbl> _nativeDelegate;
+            private global::System.Collections.Concurrent.ConcurrentDictionary<global::System.RuntimeTypeHandle, global::WinRT.IObjectReference> _queryInterfaceCache;
+            private global::System.Collections.Concurrent.ConcurrentDictionary<global::System.RuntimeTypeHandle, object> _additionalTypeData;
+
+            /// <summary>
+            /// Calls the native delegate's Invoke, slot 3 of its vtable.
+            /// </summary>
+            public int Invoke(int x, int y)
+            {
+                var ThisPtr = _nativeDelegate.ThisPtr;
+                int __retval = default;
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, int, int, int*, int>**)ThisPtr)[3](ThisPtr, x, y, &__retval));
+                global::System.GC.KeepAlive(_nativeDelegate);
+                return __retval;
+            }
         }
     }
 

@@ -24,6 +24,40 @@ namespace ABI.WinRTServer
     internal static class ICalcClassStaticMethods
     {
         public static global::System.Guid IID { get; } = new global::System.Guid(new global::System.ReadOnlySpan<byte>(new byte[] { 236, 101, 132, 59, 226, 144, 235, 84, 151, 133, 88, 188, 67, 73, 35, 252 }));
+
+        public static unsafe int Add(global::WinRT.IObjectReference _obj, int x, int y)
+        {
+            var ThisPtr = _obj.ThisPtr;
+            int __retval = default;
+            global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, int, int, int*, int>**)ThisPtr)[6](ThisPtr, x, y, &__retval));
+            global::System.GC.KeepAlive(_obj);
+            return __retval;
+        }
+
+        public static unsafe global::Windows.Foundation.IAsyncOperation<int> AddAsync(global::WinRT.IObjectReference _obj, int x, int y)
+        {
+            global::WinRT.GenericTypeInstantiations.Windows_Foundation_IAsyncOperation_1_Int32.EnsureInitialized();
+            var ThisPtr = _obj.ThisPtr;
+            nint __retval = default;
+            try
+            {
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, int, int, nint*, int>**)ThisPtr)[7](ThisPtr, x, y, &__retval));
+                global::System.GC.KeepAlive(_obj);
+                return global::WinRT.MarshalInterface<global::Windows.Foundation.IAsyncOperation<int>>.FromAbi(__retval);
+            }
+            finally
+            {
+                global::WinRT.MarshalInterface<global::Windows.Foundation.IAsyncOperation<int>>.DisposeAbi(__retval);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Helper type that WinRTServer.ICalcClassStatic names; the calls go through ICalcClassStaticMethods.
+    /// </summary>
+    [global::System.Runtime.InteropServices.Guid("3B8465EC-90E2-54EB-9785-58BC434923FC")]
+    internal interface ICalcClassStatic
+    {
     }
 
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]

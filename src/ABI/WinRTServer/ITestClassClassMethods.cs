@@ -1,6 +1,7 @@
 /*
  * Holds the Guid for the ITestClass class-methods interface, built from its 16-byte form, so
- * marshaling code can request that interface by id.
+ * marshaling code can request that interface by id, and calls the interface's methods through
+ * its native vtable.
  */
 #pragma warning disable 0169 // The field 'xxx' is never used
 #pragma warning disable 0649 // Field 'xxx' is never assigned to, and will always have its default value null
@@ -12,5 +13,75 @@ namespace ABI.WinRTServer
     internal static class ITestClassClassMethods
     {
         public static global::System.Guid IID { get; } = new global::System.Guid(new global::System.ReadOnlySpan<byte>(new byte[] { 6, 247, 147, 14, 24, 58, 49, 85, 164, 188, 93, 20, 89, 112, 165, 254 }));
+
+        /// <summary>
+        /// Slot 6: the component calls func with (x, y); the operation's result carries that value.
+        /// </summary>
+        public static unsafe global::Windows.Foundation.IAsyncOperation<global::WinRTServer.HelloStruct> HelloAsync(global::WinRT.IObjectReference _obj, global::WinRTServer.BinaryDelegate func, int x, int y)
+        {
+            global::WinRT.GenericTypeInstantiations.Windows_Foundation_IAsyncOperation_1_WinRTServer_HelloStruct.EnsureInitialized();
+            var ThisPtr = _obj.ThisPtr;
+            global::WinRT.ObjectReferenceValue __func = default;
+            nint __retval = default;
+            try
+            {
+                __func = global::ABI.WinRTServer.BinaryDelegate.CreateMarshaler2(func);
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint, int, int, nint*, int>**)ThisPtr)[6](ThisPtr, __func.GetAbi(), x, y, &__retval));
+                global::System.GC.KeepAlive(_obj);
+                return global::WinRT.MarshalInterface<global::Windows.Foundation.IAsyncOperation<global::WinRTServer.HelloStruct>>.FromAbi(__retval);
+            }
+            finally
+            {
+                __func.Dispose();
+                global::WinRT.MarshalInterface<global::Windows.Foundation.IAsyncOperation<global::WinRTServer.HelloStruct>>.DisposeAbi(__retval);
+            }
+        }
+
+        public static unsafe global::Windows.Foundation.IAsyncAction HelloActionAsync(global::WinRT.IObjectReference _obj)
+        {
+            var ThisPtr = _obj.ThisPtr;
+            nint __retval = default;
+            try
+            {
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint*, int>**)ThisPtr)[7](ThisPtr, &__retval));
+                global::System.GC.KeepAlive(_obj);
+                return global::WinRT.MarshalInterface<global::Windows.Foundation.IAsyncAction>.FromAbi(__retval);
+            }
+            finally
+            {
+                global::WinRT.MarshalInterface<global::Windows.Foundation.IAsyncAction>.DisposeAbi(__retval);
+            }
+        }
+
+        /// <summary>
+        /// Slot 8: like HelloAsync, and the delegate's result is also reported as progress.
+        /// </summary>
+        public static unsafe global::Windows.Foundation.IAsyncOperationWithProgress<global::WinRTServer.HelloStruct, int> HelloActionWithProgress(global::WinRT.IObjectReference _obj, global::WinRTServer.BinaryDelegate func, int x, int y)
+        {
+            global::WinRT.GenericTypeInstantiations.Windows_Foundation_IAsyncOperationWithProgress_2_WinRTServer_HelloStruct__Int32.EnsureInitialized();
+            var ThisPtr = _obj.ThisPtr;
+            global::WinRT.ObjectReferenceValue __func = default;
+            nint __retval = default;
+            try
+            {
+                __func = global::ABI.WinRTServer.BinaryDelegate.CreateMarshaler2(func);
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint, int, int, nint*, int>**)ThisPtr)[8](ThisPtr, __func.GetAbi(), x, y, &__retval));
+                global::System.GC.KeepAlive(_obj);
+                return global::WinRT.MarshalInterface<global::Windows.Foundation.IAsyncOperationWithProgress<global::WinRTServer.HelloStruct, int>>.FromAbi(__retval);
+            }
+            finally
+            {
+                __func.Dispose();
+                global::WinRT.MarshalInterface<global::Windows.Foundation.IAsyncOperationWithProgress<global::WinRTServer.HelloStruct, int>>.DisposeAbi(__retval);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Helper type that WinRTServer.ITestClassClass names; the calls go through ITestClassClassMethods.
+    /// </summary>
+    [global::System.Runtime.InteropServices.Guid("0E93F706-3A18-5531-A4BC-5D145970A5FE")]
+    internal interface ITestClassClass
+    {
     }
 }

@@ -11,28 +11,28 @@ namespace ABI.WinRTServer
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
     public struct TestClass
     {
-        public static WinRT.IObjectReference CreateMarshaler(global::WinRTServer.TestClass obj) => obj is null ? null : WinRT.MarshalInspectable<global::WinRTServer.TestClass>.CreateMarshaler<WinRT.Interop.IUnknownVftbl>(obj, ITestClassClassMethods.IID);
-        public static WinRT.ObjectReferenceValue CreateMarshaler2(global::WinRTServer.TestClass obj) => WinRT.MarshalInspectable<object>.CreateMarshaler2(obj, ITestClassClassMethods.IID);
-        public static nint GetAbi(WinRT.IObjectReference value) => value is null ? IntPtr.Zero : WinRT.MarshalInterfaceHelper<object>.GetAbi(value);
+        public static global::WinRT.IObjectReference CreateMarshaler(global::WinRTServer.TestClass obj) => obj is null ? null : global::WinRT.MarshalInspectable<global::WinRTServer.TestClass>.CreateMarshaler<global::WinRT.Interop.IUnknownVftbl>(obj, ITestClassClassMethods.IID);
+        public static global::WinRT.ObjectReferenceValue CreateMarshaler2(global::WinRTServer.TestClass obj) => global::WinRT.MarshalInspectable<object>.CreateMarshaler2(obj, ITestClassClassMethods.IID);
+        public static nint GetAbi(global::WinRT.IObjectReference value) => value is null ? IntPtr.Zero : global::WinRT.MarshalInterfaceHelper<object>.GetAbi(value);
         public static global::WinRTServer.TestClass FromAbi(nint thisPtr) => global::WinRTServer.TestClass.FromAbi(thisPtr);
         public static nint FromManaged(global::WinRTServer.TestClass obj) => obj is null ? IntPtr.Zero : CreateMarshaler2(obj).Detach();
-        public static WinRT.MarshalInterfaceHelper<global::WinRTServer.TestClass>.MarshalerArray CreateMarshalerArray(global::WinRTServer.TestClass[] array) => WinRT.MarshalInterfaceHelper<global::WinRTServer.TestClass>.CreateMarshalerArray2(array, (o) => CreateMarshaler2(o));
-        public static (int, nint) GetAbiArray(object box) => WinRT.MarshalInterfaceHelper<global::WinRTServer.TestClass>.GetAbiArray(box);
-        public static global::WinRTServer.TestClass[] FromAbiArray(object box) => WinRT.MarshalInterfaceHelper<global::WinRTServer.TestClass>.FromAbiArray(box, FromAbi);
-        public static void CopyAbiArray(global::WinRTServer.TestClass[] array, object box) => WinRT.MarshalInterfaceHelper<global::WinRTServer.TestClass>.CopyAbiArray(array, box, FromAbi);
-        public static (int, nint) FromManagedArray(global::WinRTServer.TestClass[] array) => WinRT.MarshalInterfaceHelper<global::WinRTServer.TestClass>.FromManagedArray(array, (o) => FromManaged(o));
-        public static void DisposeMarshaler(WinRT.IObjectReference value) => WinRT.MarshalInspectable<object>.DisposeMarshaler(value);
-        public static void DisposeMarshalerArray(WinRT.MarshalInterfaceHelper<global::WinRTServer.TestClass>.MarshalerArray array) => WinRT.MarshalInterfaceHelper<global::WinRTServer.TestClass>.DisposeMarshalerArray(array);
-        public static void DisposeAbi(nint abi) => WinRT.MarshalInspectable<object>.DisposeAbi(abi);
-        public static void DisposeAbiArray(object box) => WinRT.MarshalInspectable<object>.DisposeAbiArray(box);
+        public static global::WinRT.MarshalInterfaceHelper<global::WinRTServer.TestClass>.MarshalerArray CreateMarshalerArray(global::WinRTServer.TestClass[] array) => global::WinRT.MarshalInterfaceHelper<global::WinRTServer.TestClass>.CreateMarshalerArray2(array, (o) => CreateMarshaler2(o));
+        public static (int, nint) GetAbiArray(object box) => global::WinRT.MarshalInterfaceHelper<global::WinRTServer.TestClass>.GetAbiArray(box);
+        public static global::WinRTServer.TestClass[] FromAbiArray(object box) => global::WinRT.MarshalInterfaceHelper<global::WinRTServer.TestClass>.FromAbiArray(box, FromAbi);
+        public static void CopyAbiArray(global::WinRTServer.TestClass[] array, object box) => global::WinRT.MarshalInterfaceHelper<global::WinRTServer.TestClass>.CopyAbiArray(array, box, FromAbi);
+        public static (int, nint) FromManagedArray(global::WinRTServer.TestClass[] array) => global::WinRT.MarshalInterfaceHelper<global::WinRTServer.TestClass>.FromManagedArray(array, (o) => FromManaged(o));
+        public static void DisposeMarshaler(global::WinRT.IObjectReference value) => global::WinRT.MarshalInspectable<object>.DisposeMarshaler(value);
+        public static void DisposeMarshalerArray(global::WinRT.MarshalInterfaceHelper<global::WinRTServer.TestClass>.MarshalerArray array) => global::WinRT.MarshalInterfaceHelper<global::WinRTServer.TestClass>.DisposeMarshalerArray(array);
+        public static void DisposeAbi(nint abi) => global::WinRT.MarshalInspectable<object>.DisposeAbi(abi);
+        public static void DisposeAbiArray(object box) => global::WinRT.MarshalInspectable<object>.DisposeAbiArray(box);
     }
 }
 namespace ABI.WinRTServer
 {
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-    internal sealed class TestClassRcwFactoryAttribute : WinRT.WinRTImplementationTypeRcwFactoryAttribute
+    internal sealed class TestClassRcwFactoryAttribute : global::WinRT.WinRTImplementationTypeRcwFactoryAttribute
     {
-        public override object CreateInstance(WinRT.IInspectable inspectable) => new global::WinRTServer.TestClass(inspectable.ObjRef);
+        public override object CreateInstance(global::WinRT.IInspectable inspectable) => new global::WinRTServer.TestClass(inspectable.ObjRef);
     }
 }
 
@@ -81,6 +81,7 @@ namespace WinRT.GenericHelpers
     {
         internal static bool Initialized => _initialized;
         private static bool _initialized = Init();
+        private static unsafe bool Init() => ABI.Windows.Foundation.AsyncOperationCompletedHandlerMethods<int, int>.InitCcw(&Do_Abi_Invoke);
         [global::System.Runtime.InteropServices.UnmanagedCallersOnly(CallConvs = new Type[] { typeof(global::System.Runtime.CompilerServices.CallConvStdcall) })]
         private static unsafe int Do_Abi_Invoke(IntPtr thisPtr, IntPtr asyncInfo, Windows.Foundation.AsyncStatus asyncStatus)
         {
@@ -104,6 +105,7 @@ namespace WinRT.GenericHelpers
     {
         internal static bool Initialized => _initialized;
         private static bool _initialized = Init();
+        private static unsafe bool Init() => ABI.Windows.Foundation.IAsyncOperationMethods<int, int>.InitCcw(&Do_Abi_put_Completed_0, &Do_Abi_get_Completed_1, &Do_Abi_GetResults_2);
         [global::System.Runtime.InteropServices.UnmanagedCallersOnly(CallConvs = new Type[] { typeof(global::System.Runtime.CompilerServices.CallConvStdcall) })]
         private static unsafe int Do_Abi_GetResults_2(IntPtr thisPtr, int* __return_value__)
         {
@@ -210,6 +212,44 @@ namespace WinRT.GenericTypeInstantiations
             ABI.Windows.Foundation.IAsyncOperationMethods<int, int>.InitRcwHelper(&put_Completed, &get_Completed, &GetResults);
             return true;
         }
+        private static unsafe void put_Completed(global::WinRT.IObjectReference _obj, global::Windows.Foundation.AsyncOperationCompletedHandler<int> handler)
+        {
+            Windows_Foundation_AsyncOperationCompletedHandler_1_Int32.EnsureInitialized();
+            var ThisPtr = _obj.ThisPtr;
+            var __handler = global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<int>.CreateMarshaler2(handler);
+            try
+            {
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint, int>**)ThisPtr)[6](ThisPtr, __handler.GetAbi()));
+                global::System.GC.KeepAlive(_obj);
+            }
+            finally
+            {
+                __handler.Dispose();
+            }
+        }
+        private static unsafe global::Windows.Foundation.AsyncOperationCompletedHandler<int> get_Completed(global::WinRT.IObjectReference _obj)
+        {
+            var ThisPtr = _obj.ThisPtr;
+            nint __retval = default;
+            try
+            {
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint*, int>**)ThisPtr)[7](ThisPtr, &__retval));
+                global::System.GC.KeepAlive(_obj);
+                return global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<int>.FromAbi(__retval);
+            }
+            finally
+            {
+                global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<int>.DisposeAbi(__retval);
+            }
+        }
+        private static unsafe int GetResults(global::WinRT.IObjectReference _obj)
+        {
+            var ThisPtr = _obj.ThisPtr;
+            int __retval = default;
+            global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, int*, int>**)ThisPtr)[8](ThisPtr, &__retval));
+            global::System.GC.KeepAlive(_obj);
+            return __retval;
+        }
     }
 }
 #pragma warning disable
@@ -223,6 +263,51 @@ namespace WinRT.GenericTypeInstantiations
         {
             ABI.Windows.Foundation.IAsyncOperationMethods<global::WinRTServer.HelloStruct, global::ABI.WinRTServer.HelloStruct>.InitRcwHelper(&put_Completed, &get_Completed, &GetResults);
             return true;
+        }
+        private static unsafe void put_Completed(global::WinRT.IObjectReference _obj, global::Windows.Foundation.AsyncOperationCompletedHandler<global::WinRTServer.HelloStruct> handler)
+        {
+            Windows_Foundation_AsyncOperationCompletedHandler_1_WinRTServer_HelloStruct.EnsureInitialized();
+            var ThisPtr = _obj.ThisPtr;
+            var __handler = global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<global::WinRTServer.HelloStruct>.CreateMarshaler2(handler);
+            try
+            {
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint, int>**)ThisPtr)[6](ThisPtr, __handler.GetAbi()));
+                global::System.GC.KeepAlive(_obj);
+            }
+            finally
+            {
+                __handler.Dispose();
+            }
+        }
+        private static unsafe global::Windows.Foundation.AsyncOperationCompletedHandler<global::WinRTServer.HelloStruct> get_Completed(global::WinRT.IObjectReference _obj)
+        {
+            var ThisPtr = _obj.ThisPtr;
+            nint __retval = default;
+            try
+            {
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint*, int>**)ThisPtr)[7](ThisPtr, &__retval));
+                global::System.GC.KeepAlive(_obj);
+                return global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<global::WinRTServer.HelloStruct>.FromAbi(__retval);
+            }
+            finally
+            {
+                global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<global::WinRTServer.HelloStruct>.DisposeAbi(__retval);
+            }
+        }
+        private static unsafe global::WinRTServer.HelloStruct GetResults(global::WinRT.IObjectReference _obj)
+        {
+            var ThisPtr = _obj.ThisPtr;
+            global::ABI.WinRTServer.HelloStruct __retval = default;
+            try
+            {
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, global::ABI.WinRTServer.HelloStruct*, int>**)ThisPtr)[8](ThisPtr, &__retval));
+                global::System.GC.KeepAlive(_obj);
+                return global::ABI.WinRTServer.HelloStruct.FromAbi(__retval);
+            }
+            finally
+            {
+                global::ABI.WinRTServer.HelloStruct.DisposeAbi(__retval);
+            }
         }
     }
 }
@@ -238,6 +323,81 @@ namespace WinRT.GenericTypeInstantiations
             ABI.Windows.Foundation.IAsyncOperationWithProgressMethods<global::WinRTServer.HelloStruct, global::ABI.WinRTServer.HelloStruct, int, int>.InitRcwHelper(&put_Progress, &get_Progress, &put_Completed, &get_Completed, &GetResults);
             return true;
         }
+        private static unsafe void put_Progress(global::WinRT.IObjectReference _obj, global::Windows.Foundation.AsyncOperationProgressHandler<global::WinRTServer.HelloStruct, int> handler)
+        {
+            Windows_Foundation_AsyncOperationProgressHandler_2_WinRTServer_HelloStruct__Int32.EnsureInitialized();
+            var ThisPtr = _obj.ThisPtr;
+            var __handler = global::ABI.Windows.Foundation.AsyncOperationProgressHandler<global::WinRTServer.HelloStruct, int>.CreateMarshaler2(handler);
+            try
+            {
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint, int>**)ThisPtr)[6](ThisPtr, __handler.GetAbi()));
+                global::System.GC.KeepAlive(_obj);
+            }
+            finally
+            {
+                __handler.Dispose();
+            }
+        }
+        private static unsafe global::Windows.Foundation.AsyncOperationProgressHandler<global::WinRTServer.HelloStruct, int> get_Progress(global::WinRT.IObjectReference _obj)
+        {
+            var ThisPtr = _obj.ThisPtr;
+            nint __retval = default;
+            try
+            {
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint*, int>**)ThisPtr)[7](ThisPtr, &__retval));
+                global::System.GC.KeepAlive(_obj);
+                return global::ABI.Windows.Foundation.AsyncOperationProgressHandler<global::WinRTServer.HelloStruct, int>.FromAbi(__retval);
+            }
+            finally
+            {
+                global::ABI.Windows.Foundation.AsyncOperationProgressHandler<global::WinRTServer.HelloStruct, int>.DisposeAbi(__retval);
+            }
+        }
+        private static unsafe void put_Completed(global::WinRT.IObjectReference _obj, global::Windows.Foundation.AsyncOperationWithProgressCompletedHandler<global::WinRTServer.HelloStruct, int> handler)
+        {
+            Windows_Foundation_AsyncOperationWithProgressCompletedHandler_2_WinRTServer_HelloStruct__Int32.EnsureInitialized();
+            var ThisPtr = _obj.ThisPtr;
+            var __handler = global::ABI.Windows.Foundation.AsyncOperationWithProgressCompletedHandler<global::WinRTServer.HelloStruct, int>.CreateMarshaler2(handler);
+            try
+            {
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint, int>**)ThisPtr)[8](ThisPtr, __handler.GetAbi()));
+                global::System.GC.KeepAlive(_obj);
+            }
+            finally
+            {
+                __handler.Dispose();
+            }
+        }
+        private static unsafe global::Windows.Foundation.AsyncOperationWithProgressCompletedHandler<global::WinRTServer.HelloStruct, int> get_Completed(global::WinRT.IObjectReference _obj)
+        {
+            var ThisPtr = _obj.ThisPtr;
+            nint __retval = default;
+            try
+            {
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint*, int>**)ThisPtr)[9](ThisPtr, &__retval));
+                global::System.GC.KeepAlive(_obj);
+                return global::ABI.Windows.Foundation.AsyncOperationWithProgressCompletedHandler<global::WinRTServer.HelloStruct, int>.FromAbi(__retval);
+            }
+            finally
+            {
+                global::ABI.Windows.Foundation.AsyncOperationWithProgressCompletedHandler<global::WinRTServer.HelloStruct, int>.DisposeAbi(__retval);
+            }
+        }
+        private static unsafe global::WinRTServer.HelloStruct GetResults(global::WinRT.IObjectReference _obj)
+        {
+            var ThisPtr = _obj.ThisPtr;
+            global::ABI.WinRTServer.HelloStruct __retval = default;
+            try
+            {
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, global::ABI.WinRTServer.HelloStruct*, int>**)ThisPtr)[10](ThisPtr, &__retval));
+                global::System.GC.KeepAlive(_obj);
+                return global::ABI.WinRTServer.HelloStruct.FromAbi(__retval);
+            }
+            finally
+            {
+                global::ABI.WinRTServer.HelloStruct.DisposeAbi(__retval);
+            }
+        }
     }
 }
 #pragma warning disable
@@ -246,6 +406,7 @@ namespace WinRT.GenericTypeInstantiations
     internal static partial class Windows_Foundation_AsyncOperationCompletedHandler_1_Int32
     {
         public static bool EnsureInitialized() => Initialized;
+        private static unsafe bool Init() => global::ABI.Windows.Foundation.AsyncOperationCompletedHandlerMethods<int, int>.InitCcw(&Do_Abi_Invoke);
         [global::System.Runtime.InteropServices.UnmanagedCallersOnly(CallConvs = new Type[] { typeof(global::System.Runtime.CompilerServices.CallConvStdcall) })]
         private static unsafe int Do_Abi_Invoke(IntPtr thisPtr, IntPtr asyncInfo, Windows.Foundation.AsyncStatus asyncStatus)
         {
@@ -269,6 +430,7 @@ namespace WinRT.GenericTypeInstantiations
     internal static partial class Windows_Foundation_AsyncOperationProgressHandler_2_WinRTServer_HelloStruct__Int32
     {
         public static bool EnsureInitialized() => Initialized;
+        private static unsafe bool Init() => global::ABI.Windows.Foundation.AsyncOperationProgressHandlerMethods<global::WinRTServer.HelloStruct, global::ABI.WinRTServer.HelloStruct, int, int>.InitCcw(&Do_Abi_Invoke);
         [global::System.Runtime.InteropServices.UnmanagedCallersOnly(CallConvs = new Type[] { typeof(global::System.Runtime.CompilerServices.CallConvStdcall) })]
         private static unsafe int Do_Abi_Invoke(IntPtr thisPtr, IntPtr asyncInfo, int progressInfo)
         {
@@ -292,6 +454,7 @@ namespace WinRT.GenericTypeInstantiations
     internal static partial class Windows_Foundation_AsyncOperationWithProgressCompletedHandler_2_WinRTServer_HelloStruct__Int32
     {
         public static bool EnsureInitialized() => Initialized;
+        private static unsafe bool Init() => global::ABI.Windows.Foundation.AsyncOperationWithProgressCompletedHandlerMethods<global::WinRTServer.HelloStruct, global::ABI.WinRTServer.HelloStruct, int, int>.InitCcw(&Do_Abi_Invoke);
         [global::System.Runtime.InteropServices.UnmanagedCallersOnly(CallConvs = new Type[] { typeof(global::System.Runtime.CompilerServices.CallConvStdcall) })]
         private static unsafe int Do_Abi_Invoke(IntPtr thisPtr, IntPtr asyncInfo, Windows.Foundation.AsyncStatus asyncStatus)
         {
@@ -316,6 +479,7 @@ namespace WinRT.GenericTypeInstantiations
     internal static partial class Windows_Foundation_AsyncOperationCompletedHandler_1_WinRTServer_HelloStruct
     {
         public static bool EnsureInitialized() => Initialized;
+        private static unsafe bool Init() => global::ABI.Windows.Foundation.AsyncOperationCompletedHandlerMethods<global::WinRTServer.HelloStruct, global::ABI.WinRTServer.HelloStruct>.InitCcw(&Do_Abi_Invoke);
         [global::System.Runtime.InteropServices.UnmanagedCallersOnly(CallConvs = new Type[] { typeof(global::System.Runtime.CompilerServices.CallConvStdcall) })]
         private static unsafe int Do_Abi_Invoke(IntPtr thisPtr, IntPtr asyncInfo, Windows.Foundation.AsyncStatus asyncStatus)
         {
@@ -378,7 +542,7 @@ namespace WinRTServer
 #pragma warning restore CA2255
             }
         }
-        public CalcClass() : this(global::ABI.WinRT.Interop.IActivationFactoryMethods.ActivateInstanceUnsafe(_objRef_global__WinRTServer_CalcClass))
+        public CalcClass() : this(global::ABI.WinRT.Interop.IActivationFactoryMethods.ActivateInstanceUnsafe(_objRef_global__WinRTServer_CalcClass, global::ABI.WinRTServer.ICalcClassClassMethods.IID))
         {
             global::WinRT.ComWrappersSupport.RegisterObjectForInterface(this, ThisPtr);
             global::WinRT.ComWrappersHelper.Init(_inner, false);
@@ -463,12 +627,15 @@ namespace WinRTServer
         public Windows.Foundation.IAsyncAction HelloActionAsync();
         public Windows.Foundation.IAsyncOperationWithProgress<global::WinRTServer.HelloStruct, int> HelloActionWithProgress(global::WinRTServer.BinaryDelegate func, int x, int y);
     }
+    [global::WinRT.WindowsRuntimeType("WinRTServer")]
+    [global::System.Runtime.InteropServices.Guid("2D16CC75-E34F-557E-B05D-9CFF02AFD81D")]
+    internal interface ICalcClassClass
+    {
+    }
 }
 #pragma warning disable
 namespace ABI.WinRTServer
 {
-    [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-    [global::System.Runtime.InteropServices.Guid("4ECA15A7-65BF-5C53-AA8F-174400DB0F68")]
     public static partial class BinaryDelegate
     {
         private sealed partial class NativeDelegateWrapper : global::WinRT.IWinRTObject, global::System.Runtime.InteropServices.IDynamicInterfaceCastable
