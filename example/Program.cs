@@ -23,4 +23,6 @@ Console.WriteLine($"CalcClass.AddAsync({x}, {y}) = {await CalcClass.AddAsync(x, 
 
 var calcClass = new CalcClass();
 var factory = new ABI.WinRT.Interop.IActivationFactory(CalcClass.As<WinRT.IWinRTObject>().NativeObject);
-Console.WriteLine($"CalcClass activated: {calcClass is not null}, again through its factory: {CalcClass.FromAbi(factory.ActivateInstance()) is not null}");
+var instance = factory.ActivateInstance();
+Console.WriteLine($"CalcClass activated: {calcClass is not null}, again through its factory: {CalcClass.FromAbi(instance) is not null}");
+ABI.WinRTServer.CalcClass.DisposeAbi(instance);

@@ -55,7 +55,6 @@ namespace ABI.WinRTServer
     /// <summary>
     /// Helper type that WinRTServer.ICalcClassStatic names; the calls go through ICalcClassStaticMethods.
     /// </summary>
-    [global::System.Runtime.InteropServices.Guid("3B8465EC-90E2-54EB-9785-58BC434923FC")]
     internal interface ICalcClassStatic
     {
     }

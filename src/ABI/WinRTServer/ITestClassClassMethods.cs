@@ -17,24 +17,10 @@ namespace ABI.WinRTServer
         /// <summary>
         /// Slot 6: the component calls func with (x, y); the operation's result carries that value.
         /// </summary>
-        public static unsafe global::Windows.Foundation.IAsyncOperation<global::WinRTServer.HelloStruct> HelloAsync(global::WinRT.IObjectReference _obj, global::WinRTServer.BinaryDelegate func, int x, int y)
+        public static global::Windows.Foundation.IAsyncOperation<global::WinRTServer.HelloStruct> HelloAsync(global::WinRT.IObjectReference _obj, global::WinRTServer.BinaryDelegate func, int x, int y)
         {
             global::WinRT.GenericTypeInstantiations.Windows_Foundation_IAsyncOperation_1_WinRTServer_HelloStruct.EnsureInitialized();
-            var ThisPtr = _obj.ThisPtr;
-            global::WinRT.ObjectReferenceValue __func = default;
-            nint __retval = default;
-            try
-            {
-                __func = global::ABI.WinRTServer.BinaryDelegate.CreateMarshaler2(func);
-                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint, int, int, nint*, int>**)ThisPtr)[6](ThisPtr, __func.GetAbi(), x, y, &__retval));
-                global::System.GC.KeepAlive(_obj);
-                return global::WinRT.MarshalInterface<global::Windows.Foundation.IAsyncOperation<global::WinRTServer.HelloStruct>>.FromAbi(__retval);
-            }
-            finally
-            {
-                __func.Dispose();
-                global::WinRT.MarshalInterface<global::Windows.Foundation.IAsyncOperation<global::WinRTServer.HelloStruct>>.DisposeAbi(__retval);
-            }
+            return CallWithDelegate<global::Windows.Foundation.IAsyncOperation<global::WinRTServer.HelloStruct>>(_obj, 6, func, x, y);
         }
 
         public static unsafe global::Windows.Foundation.IAsyncAction HelloActionAsync(global::WinRT.IObjectReference _obj)
@@ -56,23 +42,28 @@ namespace ABI.WinRTServer
         /// <summary>
         /// Slot 8: like HelloAsync, and the delegate's result is also reported as progress.
         /// </summary>
-        public static unsafe global::Windows.Foundation.IAsyncOperationWithProgress<global::WinRTServer.HelloStruct, int> HelloActionWithProgress(global::WinRT.IObjectReference _obj, global::WinRTServer.BinaryDelegate func, int x, int y)
+        public static global::Windows.Foundation.IAsyncOperationWithProgress<global::WinRTServer.HelloStruct, int> HelloActionWithProgress(global::WinRT.IObjectReference _obj, global::WinRTServer.BinaryDelegate func, int x, int y)
         {
             global::WinRT.GenericTypeInstantiations.Windows_Foundation_IAsyncOperationWithProgress_2_WinRTServer_HelloStruct__Int32.EnsureInitialized();
+            return CallWithDelegate<global::Windows.Foundation.IAsyncOperationWithProgress<global::WinRTServer.HelloStruct, int>>(_obj, 8, func, x, y);
+        }
+
+        private static unsafe T CallWithDelegate<T>(global::WinRT.IObjectReference _obj, int slot, global::WinRTServer.BinaryDelegate func, int x, int y)
+        {
             var ThisPtr = _obj.ThisPtr;
             global::WinRT.ObjectReferenceValue __func = default;
             nint __retval = default;
             try
             {
                 __func = global::ABI.WinRTServer.BinaryDelegate.CreateMarshaler2(func);
-                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint, int, int, nint*, int>**)ThisPtr)[8](ThisPtr, __func.GetAbi(), x, y, &__retval));
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint, int, int, nint*, int>**)ThisPtr)[slot](ThisPtr, __func.GetAbi(), x, y, &__retval));
                 global::System.GC.KeepAlive(_obj);
-                return global::WinRT.MarshalInterface<global::Windows.Foundation.IAsyncOperationWithProgress<global::WinRTServer.HelloStruct, int>>.FromAbi(__retval);
+                return global::WinRT.MarshalInterface<T>.FromAbi(__retval);
             }
             finally
             {
                 __func.Dispose();
-                global::WinRT.MarshalInterface<global::Windows.Foundation.IAsyncOperationWithProgress<global::WinRTServer.HelloStruct, int>>.DisposeAbi(__retval);
+                global::WinRT.MarshalInterface<T>.DisposeAbi(__retval);
             }
         }
     }
@@ -80,7 +71,6 @@ namespace ABI.WinRTServer
     /// <summary>
     /// Helper type that WinRTServer.ITestClassClass names; the calls go through ITestClassClassMethods.
     /// </summary>
-    [global::System.Runtime.InteropServices.Guid("0E93F706-3A18-5531-A4BC-5D145970A5FE")]
     internal interface ITestClassClass
     {
     }

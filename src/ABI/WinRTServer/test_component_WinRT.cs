@@ -200,6 +200,66 @@ namespace WinRT.GenericHelpers
         }
     }
 }
+namespace WinRT.GenericTypeInstantiations
+{
+    /// <summary>
+    /// Calls a slot of a native async object's vtable: the RCW methods of the instantiations below.
+    /// </summary>
+    internal static class NativeSlots
+    {
+        /// <summary>
+        /// Hands a handler to the native object; the marshaler is released after the call.
+        /// </summary>
+        public static unsafe void Put(global::WinRT.IObjectReference _obj, int slot, global::WinRT.ObjectReferenceValue handler)
+        {
+            var ThisPtr = _obj.ThisPtr;
+            try
+            {
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint, int>**)ThisPtr)[slot](ThisPtr, handler.GetAbi()));
+                global::System.GC.KeepAlive(_obj);
+            }
+            finally
+            {
+                handler.Dispose();
+            }
+        }
+
+        public static unsafe T Get<T>(global::WinRT.IObjectReference _obj, int slot, global::System.Func<nint, T> fromAbi, global::System.Action<nint> disposeAbi)
+        {
+            var ThisPtr = _obj.ThisPtr;
+            nint __retval = default;
+            try
+            {
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint*, int>**)ThisPtr)[slot](ThisPtr, &__retval));
+                global::System.GC.KeepAlive(_obj);
+                return fromAbi(__retval);
+            }
+            finally
+            {
+                disposeAbi(__retval);
+            }
+        }
+
+        /// <summary>
+        /// GetResults of an operation whose result is a HelloStruct; the string it gives is ours to free.
+        /// </summary>
+        public static unsafe global::WinRTServer.HelloStruct GetHelloStruct(global::WinRT.IObjectReference _obj, int slot)
+        {
+            var ThisPtr = _obj.ThisPtr;
+            global::ABI.WinRTServer.HelloStruct __retval = default;
+            try
+            {
+                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, global::ABI.WinRTServer.HelloStruct*, int>**)ThisPtr)[slot](ThisPtr, &__retval));
+                global::System.GC.KeepAlive(_obj);
+                return global::ABI.WinRTServer.HelloStruct.FromAbi(__retval);
+            }
+            finally
+            {
+                global::ABI.WinRTServer.HelloStruct.DisposeAbi(__retval);
+            }
+        }
+    }
+}
 #nullable enable
 namespace WinRT.GenericTypeInstantiations
 {
@@ -212,36 +272,12 @@ namespace WinRT.GenericTypeInstantiations
             ABI.Windows.Foundation.IAsyncOperationMethods<int, int>.InitRcwHelper(&put_Completed, &get_Completed, &GetResults);
             return true;
         }
-        private static unsafe void put_Completed(global::WinRT.IObjectReference _obj, global::Windows.Foundation.AsyncOperationCompletedHandler<int> handler)
+        private static void put_Completed(global::WinRT.IObjectReference _obj, global::Windows.Foundation.AsyncOperationCompletedHandler<int> handler)
         {
             Windows_Foundation_AsyncOperationCompletedHandler_1_Int32.EnsureInitialized();
-            var ThisPtr = _obj.ThisPtr;
-            var __handler = global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<int>.CreateMarshaler2(handler);
-            try
-            {
-                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint, int>**)ThisPtr)[6](ThisPtr, __handler.GetAbi()));
-                global::System.GC.KeepAlive(_obj);
-            }
-            finally
-            {
-                __handler.Dispose();
-            }
+            NativeSlots.Put(_obj, 6, global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<int>.CreateMarshaler2(handler));
         }
-        private static unsafe global::Windows.Foundation.AsyncOperationCompletedHandler<int> get_Completed(global::WinRT.IObjectReference _obj)
-        {
-            var ThisPtr = _obj.ThisPtr;
-            nint __retval = default;
-            try
-            {
-                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint*, int>**)ThisPtr)[7](ThisPtr, &__retval));
-                global::System.GC.KeepAlive(_obj);
-                return global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<int>.FromAbi(__retval);
-            }
-            finally
-            {
-                global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<int>.DisposeAbi(__retval);
-            }
-        }
+        private static global::Windows.Foundation.AsyncOperationCompletedHandler<int> get_Completed(global::WinRT.IObjectReference _obj) => NativeSlots.Get(_obj, 7, global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<int>.FromAbi, global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<int>.DisposeAbi);
         private static unsafe int GetResults(global::WinRT.IObjectReference _obj)
         {
             var ThisPtr = _obj.ThisPtr;
@@ -264,51 +300,13 @@ namespace WinRT.GenericTypeInstantiations
             ABI.Windows.Foundation.IAsyncOperationMethods<global::WinRTServer.HelloStruct, global::ABI.WinRTServer.HelloStruct>.InitRcwHelper(&put_Completed, &get_Completed, &GetResults);
             return true;
         }
-        private static unsafe void put_Completed(global::WinRT.IObjectReference _obj, global::Windows.Foundation.AsyncOperationCompletedHandler<global::WinRTServer.HelloStruct> handler)
+        private static void put_Completed(global::WinRT.IObjectReference _obj, global::Windows.Foundation.AsyncOperationCompletedHandler<global::WinRTServer.HelloStruct> handler)
         {
             Windows_Foundation_AsyncOperationCompletedHandler_1_WinRTServer_HelloStruct.EnsureInitialized();
-            var ThisPtr = _obj.ThisPtr;
-            var __handler = global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<global::WinRTServer.HelloStruct>.CreateMarshaler2(handler);
-            try
-            {
-                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint, int>**)ThisPtr)[6](ThisPtr, __handler.GetAbi()));
-                global::System.GC.KeepAlive(_obj);
-            }
-            finally
-            {
-                __handler.Dispose();
-            }
+            NativeSlots.Put(_obj, 6, global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<global::WinRTServer.HelloStruct>.CreateMarshaler2(handler));
         }
-        private static unsafe global::Windows.Foundation.AsyncOperationCompletedHandler<global::WinRTServer.HelloStruct> get_Completed(global::WinRT.IObjectReference _obj)
-        {
-            var ThisPtr = _obj.ThisPtr;
-            nint __retval = default;
-            try
-            {
-                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint*, int>**)ThisPtr)[7](ThisPtr, &__retval));
-                global::System.GC.KeepAlive(_obj);
-                return global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<global::WinRTServer.HelloStruct>.FromAbi(__retval);
-            }
-            finally
-            {
-                global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<global::WinRTServer.HelloStruct>.DisposeAbi(__retval);
-            }
-        }
-        private static unsafe global::WinRTServer.HelloStruct GetResults(global::WinRT.IObjectReference _obj)
-        {
-            var ThisPtr = _obj.ThisPtr;
-            global::ABI.WinRTServer.HelloStruct __retval = default;
-            try
-            {
-                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, global::ABI.WinRTServer.HelloStruct*, int>**)ThisPtr)[8](ThisPtr, &__retval));
-                global::System.GC.KeepAlive(_obj);
-                return global::ABI.WinRTServer.HelloStruct.FromAbi(__retval);
-            }
-            finally
-            {
-                global::ABI.WinRTServer.HelloStruct.DisposeAbi(__retval);
-            }
-        }
+        private static global::Windows.Foundation.AsyncOperationCompletedHandler<global::WinRTServer.HelloStruct> get_Completed(global::WinRT.IObjectReference _obj) => NativeSlots.Get(_obj, 7, global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<global::WinRTServer.HelloStruct>.FromAbi, global::ABI.Windows.Foundation.AsyncOperationCompletedHandler<global::WinRTServer.HelloStruct>.DisposeAbi);
+        private static global::WinRTServer.HelloStruct GetResults(global::WinRT.IObjectReference _obj) => NativeSlots.GetHelloStruct(_obj, 8);
     }
 }
 #nullable enable
@@ -323,81 +321,19 @@ namespace WinRT.GenericTypeInstantiations
             ABI.Windows.Foundation.IAsyncOperationWithProgressMethods<global::WinRTServer.HelloStruct, global::ABI.WinRTServer.HelloStruct, int, int>.InitRcwHelper(&put_Progress, &get_Progress, &put_Completed, &get_Completed, &GetResults);
             return true;
         }
-        private static unsafe void put_Progress(global::WinRT.IObjectReference _obj, global::Windows.Foundation.AsyncOperationProgressHandler<global::WinRTServer.HelloStruct, int> handler)
+        private static void put_Progress(global::WinRT.IObjectReference _obj, global::Windows.Foundation.AsyncOperationProgressHandler<global::WinRTServer.HelloStruct, int> handler)
         {
             Windows_Foundation_AsyncOperationProgressHandler_2_WinRTServer_HelloStruct__Int32.EnsureInitialized();
-            var ThisPtr = _obj.ThisPtr;
-            var __handler = global::ABI.Windows.Foundation.AsyncOperationProgressHandler<global::WinRTServer.HelloStruct, int>.CreateMarshaler2(handler);
-            try
-            {
-                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint, int>**)ThisPtr)[6](ThisPtr, __handler.GetAbi()));
-                global::System.GC.KeepAlive(_obj);
-            }
-            finally
-            {
-                __handler.Dispose();
-            }
+            NativeSlots.Put(_obj, 6, global::ABI.Windows.Foundation.AsyncOperationProgressHandler<global::WinRTServer.HelloStruct, int>.CreateMarshaler2(handler));
         }
-        private static unsafe global::Windows.Foundation.AsyncOperationProgressHandler<global::WinRTServer.HelloStruct, int> get_Progress(global::WinRT.IObjectReference _obj)
-        {
-            var ThisPtr = _obj.ThisPtr;
-            nint __retval = default;
-            try
-            {
-                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint*, int>**)ThisPtr)[7](ThisPtr, &__retval));
-                global::System.GC.KeepAlive(_obj);
-                return global::ABI.Windows.Foundation.AsyncOperationProgressHandler<global::WinRTServer.HelloStruct, int>.FromAbi(__retval);
-            }
-            finally
-            {
-                global::ABI.Windows.Foundation.AsyncOperationProgressHandler<global::WinRTServer.HelloStruct, int>.DisposeAbi(__retval);
-            }
-        }
-        private static unsafe void put_Completed(global::WinRT.IObjectReference _obj, global::Windows.Foundation.AsyncOperationWithProgressCompletedHandler<global::WinRTServer.HelloStruct, int> handler)
+        private static global::Windows.Foundation.AsyncOperationProgressHandler<global::WinRTServer.HelloStruct, int> get_Progress(global::WinRT.IObjectReference _obj) => NativeSlots.Get(_obj, 7, global::ABI.Windows.Foundation.AsyncOperationProgressHandler<global::WinRTServer.HelloStruct, int>.FromAbi, global::ABI.Windows.Foundation.AsyncOperationProgressHandler<global::WinRTServer.HelloStruct, int>.DisposeAbi);
+        private static void put_Completed(global::WinRT.IObjectReference _obj, global::Windows.Foundation.AsyncOperationWithProgressCompletedHandler<global::WinRTServer.HelloStruct, int> handler)
         {
             Windows_Foundation_AsyncOperationWithProgressCompletedHandler_2_WinRTServer_HelloStruct__Int32.EnsureInitialized();
-            var ThisPtr = _obj.ThisPtr;
-            var __handler = global::ABI.Windows.Foundation.AsyncOperationWithProgressCompletedHandler<global::WinRTServer.HelloStruct, int>.CreateMarshaler2(handler);
-            try
-            {
-                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint, int>**)ThisPtr)[8](ThisPtr, __handler.GetAbi()));
-                global::System.GC.KeepAlive(_obj);
-            }
-            finally
-            {
-                __handler.Dispose();
-            }
+            NativeSlots.Put(_obj, 8, global::ABI.Windows.Foundation.AsyncOperationWithProgressCompletedHandler<global::WinRTServer.HelloStruct, int>.CreateMarshaler2(handler));
         }
-        private static unsafe global::Windows.Foundation.AsyncOperationWithProgressCompletedHandler<global::WinRTServer.HelloStruct, int> get_Completed(global::WinRT.IObjectReference _obj)
-        {
-            var ThisPtr = _obj.ThisPtr;
-            nint __retval = default;
-            try
-            {
-                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint*, int>**)ThisPtr)[9](ThisPtr, &__retval));
-                global::System.GC.KeepAlive(_obj);
-                return global::ABI.Windows.Foundation.AsyncOperationWithProgressCompletedHandler<global::WinRTServer.HelloStruct, int>.FromAbi(__retval);
-            }
-            finally
-            {
-                global::ABI.Windows.Foundation.AsyncOperationWithProgressCompletedHandler<global::WinRTServer.HelloStruct, int>.DisposeAbi(__retval);
-            }
-        }
-        private static unsafe global::WinRTServer.HelloStruct GetResults(global::WinRT.IObjectReference _obj)
-        {
-            var ThisPtr = _obj.ThisPtr;
-            global::ABI.WinRTServer.HelloStruct __retval = default;
-            try
-            {
-                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, global::ABI.WinRTServer.HelloStruct*, int>**)ThisPtr)[10](ThisPtr, &__retval));
-                global::System.GC.KeepAlive(_obj);
-                return global::ABI.WinRTServer.HelloStruct.FromAbi(__retval);
-            }
-            finally
-            {
-                global::ABI.WinRTServer.HelloStruct.DisposeAbi(__retval);
-            }
-        }
+        private static global::Windows.Foundation.AsyncOperationWithProgressCompletedHandler<global::WinRTServer.HelloStruct, int> get_Completed(global::WinRT.IObjectReference _obj) => NativeSlots.Get(_obj, 9, global::ABI.Windows.Foundation.AsyncOperationWithProgressCompletedHandler<global::WinRTServer.HelloStruct, int>.FromAbi, global::ABI.Windows.Foundation.AsyncOperationWithProgressCompletedHandler<global::WinRTServer.HelloStruct, int>.DisposeAbi);
+        private static global::WinRTServer.HelloStruct GetResults(global::WinRT.IObjectReference _obj) => NativeSlots.GetHelloStruct(_obj, 10);
     }
 }
 #pragma warning disable
