@@ -32,14 +32,12 @@ namespace ABI.WinRTServer
         /// A null delegate yields a null reference, so callers must handle null before passing the
         /// result to GetAbi.
         /// </summary>
-        public static global::WinRT.IObjectReference CreateMarshaler(global::WinRTServer.BinaryDelegate managedDelegate) => managedDelegate is not null ? global::WinRT.MarshalDelegate.CreateMarshaler(managedDelegate, new global::System.Guid("4ECA15A7-65BF-5C53-AA8F-174400DB0F68"), true) : null;
+        public static global::WinRT.IObjectReference CreateMarshaler(global::WinRTServer.BinaryDelegate managedDelegate) => managedDelegate is not null ? global::WinRT.MarshalDelegate.CreateMarshaler(managedDelegate, new global::System.Guid(global::BinaryDelegateIidData.GetIidBytes()), true) : null;
         /// <summary>
         /// Returns a value-type reference rather than an object; FromManaged and
         /// CreateMarshalerArray build on this form.
         /// </summary>
-        public static global::WinRT.ObjectReferenceValue CreateMarshaler2(global::WinRTServer.BinaryDelegate managedDelegate) => global::WinRT.MarshalDelegate.CreateMarshaler2(
-                        managedDelegate, 
-                        new global::System.Guid("4ECA15A7-65BF-5C53-AA8F-174400DB0F68"), true);
+        public static global::WinRT.ObjectReferenceValue CreateMarshaler2(global::WinRTServer.BinaryDelegate managedDelegate) => global::WinRT.MarshalDelegate.CreateMarshaler2(managedDelegate, new global::System.Guid(global::BinaryDelegateIidData.GetIidBytes()), true);
         public static nint GetAbi(global::WinRT.IObjectReference value) => global::WinRT.MarshalInterfaceHelper<global::WinRTServer.BinaryDelegate>.GetAbi(value);
         public static global::WinRTServer.BinaryDelegate FromAbi(nint nativeDelegate) => global::WinRT.MarshalDelegate.FromAbi<global::WinRTServer.BinaryDelegate>(nativeDelegate);
         /// <summary>
@@ -47,7 +45,7 @@ namespace ABI.WinRTServer
         /// new managed delegate is bound to the wrapper's Invoke, so calling it calls the native
         /// implementation.
         /// </summary>
-        public static global::WinRTServer.BinaryDelegate CreateRcw(nint ptr) => new global::WinRTServer.BinaryDelegate(new NativeDelegateWrapper(global::WinRT.ComWrappersSupport.GetObjectReferenceForInterface<global::WinRT.Interop.IUnknownVftbl>(ptr, new global::System.Guid("4ECA15A7-65BF-5C53-AA8F-174400DB0F68"))).Invoke);
+        public static global::WinRTServer.BinaryDelegate CreateRcw(nint ptr) => new global::WinRTServer.BinaryDelegate(new NativeDelegateWrapper(global::WinRT.ComWrappersSupport.GetObjectReferenceForInterface<global::WinRT.Interop.IUnknownVftbl>(ptr, new global::System.Guid(global::BinaryDelegateIidData.GetIidBytes()))).Invoke);
         /// <summary>
         /// Detach hands the native reference to the caller, who then owns it and must release it,
         /// for example with DisposeAbi.
@@ -128,7 +126,7 @@ namespace ABI.WinRTServer
         {
             return new()
             {
-                IID = new global::System.Guid("4ECA15A7-65BF-5C53-AA8F-174400DB0F68"),
+                IID = new global::System.Guid(global::BinaryDelegateIidData.GetIidBytes()),
                 Vtable = global::ABI.WinRTServer.BinaryDelegate.AbiToProjectionVftablePtr
             };
         }
