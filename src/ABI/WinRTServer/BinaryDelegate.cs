@@ -74,16 +74,13 @@ namespace ABI.WinRTServer
         {
             // The output is zeroed first so a call that throws still leaves 0 in the caller's
             // result slot.
-            int result = default;
             *__return_value__ = default;
 
             try
             {
                 // FindObject maps the native this pointer back to the managed delegate it was
-                // created for; for x = 2 and y = 3 the delegate's own return value is written out
-                // unchanged.
-                result = global::WinRT.ComWrappersSupport.FindObject<global::WinRTServer.BinaryDelegate>(thisPtr).Invoke(x, y);
-                *__return_value__ = result;
+                // created for; the delegate's own return value is written out unchanged.
+                *__return_value__ = global::WinRT.ComWrappersSupport.FindObject<global::WinRTServer.BinaryDelegate>(thisPtr).Invoke(x, y);
             }
             catch (global::System.Exception __exception__)
             {

@@ -109,12 +109,10 @@ namespace WinRT.GenericHelpers
         [global::System.Runtime.InteropServices.UnmanagedCallersOnly(CallConvs = new Type[] { typeof(global::System.Runtime.CompilerServices.CallConvStdcall) })]
         private static unsafe int Do_Abi_GetResults_2(IntPtr thisPtr, int* __return_value__)
         {
-            int ____return_value__ = default;
             *__return_value__ = default;
             try
             {
-                ____return_value__ = ABI.Windows.Foundation.IAsyncOperationMethods<int>.Do_Abi_GetResults_2(thisPtr);
-                *__return_value__ = ____return_value__;
+                *__return_value__ = ABI.Windows.Foundation.IAsyncOperationMethods<int>.Do_Abi_GetResults_2(thisPtr);
             }
             catch (global::System.Exception __exception__)
             {
@@ -142,12 +140,10 @@ namespace WinRT.GenericHelpers
         private static unsafe int Do_Abi_get_Completed_1(IntPtr thisPtr, IntPtr* __return_value__)
         {
             var _ = global::WinRT.GenericHelpers.AsyncOperationCompletedHandler_int.Initialized;
-            Windows.Foundation.AsyncOperationCompletedHandler<int> ____return_value__ = default;
             *__return_value__ = default;
             try
             {
-                ____return_value__ = ABI.Windows.Foundation.IAsyncOperationMethods<int>.Do_Abi_get_Completed_1(thisPtr);
-                *__return_value__ = ABI.Windows.Foundation.AsyncOperationCompletedHandler<int>.FromManaged(____return_value__);
+                *__return_value__ = ABI.Windows.Foundation.AsyncOperationCompletedHandler<int>.FromManaged(ABI.Windows.Foundation.IAsyncOperationMethods<int>.Do_Abi_get_Completed_1(thisPtr));
             }
             catch (global::System.Exception __exception__)
             {
