@@ -31,7 +31,7 @@ namespace ABI.WinRTServer
             public void Dispose() => global::WinRT.MarshalString.DisposeMarshaler(_Message);
         }
         public static unsafe Marshaler CreateMarshaler(global::WinRTServer.HelloStruct arg)
-           {
+        {
             var __v = default(Marshaler);
             // Stays false if either conversion throws, so the finally block frees the string
             // marshaler already created; on success the caller owns it.
