@@ -479,7 +479,7 @@ namespace WinRTServer
             global::WinRT.ComWrappersSupport.RegisterObjectForInterface(this, ThisPtr);
             global::WinRT.ComWrappersHelper.Init(_inner, false);
         }
-        public static new I As<I>() => global::WinRT.ActivationFactory.Get("WinRTServer.CalcClass").AsInterface<I>();
+        public static I As<I>() => global::WinRT.ActivationFactory.Get("WinRTServer.CalcClass").AsInterface<I>();
         private static global::WinRT.IObjectReference _objRef_global__WinRTServer_ICalcClassStatic
         {
             get
@@ -496,7 +496,7 @@ namespace WinRTServer
         }
         public static int Add(int x, int y) => global::ABI.WinRTServer.ICalcClassStaticMethods.Add(_objRef_global__WinRTServer_ICalcClassStatic, x, y);
         public static global::Windows.Foundation.IAsyncOperation<int> AddAsync(int x, int y) => global::ABI.WinRTServer.ICalcClassStaticMethods.AddAsync(_objRef_global__WinRTServer_ICalcClassStatic, x, y);
-        public static new global::WinRTServer.CalcClass? FromAbi(nint thisPtr) => thisPtr == IntPtr.Zero ? default : global::WinRT.MarshalInspectable<global::WinRTServer.CalcClass>.FromAbi(thisPtr);
+        public static global::WinRTServer.CalcClass? FromAbi(nint thisPtr) => thisPtr == IntPtr.Zero ? default : global::WinRT.MarshalInspectable<global::WinRTServer.CalcClass>.FromAbi(thisPtr);
         internal CalcClass(global::WinRT.IObjectReference objRef) : base()
         {
             _inner = objRef.As(global::ABI.WinRTServer.ICalcClassClassMethods.IID);
