@@ -23,21 +23,7 @@ namespace ABI.WinRTServer
             return CallWithDelegate<global::Windows.Foundation.IAsyncOperation<global::WinRTServer.HelloStruct>>(_obj, 6, func, x, y);
         }
 
-        public static unsafe global::Windows.Foundation.IAsyncAction HelloActionAsync(global::WinRT.IObjectReference _obj)
-        {
-            var ThisPtr = _obj.ThisPtr;
-            nint __retval = default;
-            try
-            {
-                global::WinRT.ExceptionHelpers.ThrowExceptionForHR((*(delegate* unmanaged[Stdcall]<nint, nint*, int>**)ThisPtr)[7](ThisPtr, &__retval));
-                global::System.GC.KeepAlive(_obj);
-                return global::WinRT.MarshalInterface<global::Windows.Foundation.IAsyncAction>.FromAbi(__retval);
-            }
-            finally
-            {
-                global::WinRT.MarshalInterface<global::Windows.Foundation.IAsyncAction>.DisposeAbi(__retval);
-            }
-        }
+        public static global::Windows.Foundation.IAsyncAction HelloActionAsync(global::WinRT.IObjectReference _obj) => global::WinRT.GenericTypeInstantiations.NativeSlots.Get(_obj, 7, global::WinRT.MarshalInterface<global::Windows.Foundation.IAsyncAction>.FromAbi, global::WinRT.MarshalInterface<global::Windows.Foundation.IAsyncAction>.DisposeAbi);
 
         /// <summary>
         /// Slot 8: like HelloAsync, and the delegate's result is also reported as progress.

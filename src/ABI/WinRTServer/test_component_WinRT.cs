@@ -199,7 +199,7 @@ namespace WinRT.GenericHelpers
 namespace WinRT.GenericTypeInstantiations
 {
     /// <summary>
-    /// Calls a slot of a native async object's vtable: the RCW methods of the instantiations below.
+    /// Calls a slot of a native object's vtable: the RCW methods of the instantiations below, and HelloActionAsync.
     /// </summary>
     internal static class NativeSlots
     {
